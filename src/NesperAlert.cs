@@ -107,8 +107,8 @@ namespace brideVo.Messages
             {
                 // Fields are positional, separated by '|': mode, user details, subject, message,
                 // parameters. A body with fewer than five fields throws IndexOutOfRangeException,
-                // which the catch below only logs, so the returned message keeps whatever was
-                // filled in so far and bValidMessage is left unchanged.
+                // which the catch below logs and marks invalid, so the returned message keeps
+                // whatever was filled in so far.
                 sMessage = oMessage.Body.ToString().Split('|');
 
                 int iAlertModeMask = 0;
@@ -225,10 +225,11 @@ namespace brideVo.Messages
                                     if (GenericConfigManager.BRIDEVO_NESPER_ALERTS_CHECK_SUBSCRIPTION)
                                     {
                                         var query = userInfo.ChannelIds.Where(element => lstChannelId.Contains(element));
-                                        // This overwrites the ChannelIds of the UserInfo object
-                                        // taken from the subscription list, not of a private copy.
+                                        // This sets the ChannelIds of a copy, so the UserInfo
+                                        // object in the subscription list keeps its own.
                                         // A user with no requested channel is still kept, with an
                                         // empty list.
+                                        userInfo = userInfo.Clone();
                                         userInfo.ChannelIds = query.ToList();
                                     }
                                     #endregion
@@ -345,6 +346,7 @@ namespace brideVo.Messages
             }
             catch (Exception e)
             {
+                bValidMessage = false;
                 LogWriter.WriteErrorLog("NesperAlert.cs", NesperSubject, "ProcessMessage", e.ToString());
             }
 

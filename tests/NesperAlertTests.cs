@@ -82,6 +82,8 @@ namespace brideVo.Tests
             Assert.True(oCategory.IsValidMessage);
             Assert.Null(oMessage.PreferredChannelIds);
             Assert.Equal(new[] { 2, 5 }, oMessage.SubscribedUsers.Single().ChannelIds);
+
+            Assert.Equal(new[] { 1, 5 }, Process("4|u1,g1|NesperAlert|b|p").SubscribedUsers.Single().ChannelIds);
         }
 
         [Fact]
@@ -113,10 +115,13 @@ namespace brideVo.Tests
         [InlineData("6|u1,g1|NesperAlert|a|p", "UNKNOWN")]
         public void MalformedMessageIsWrittenToTheErrorLog(string sBody, string sCategoryCode)
         {
+            Process("6|u1,g1|NesperAlert|a|p");
+            Assert.True(oCategory.IsValidMessage);
             oCategory.MessageCatCode = sCategoryCode;
 
             brideVoMessage oMessage = Process(sBody);
 
+            Assert.False(oCategory.IsValidMessage);
             Assert.Equal("NESPERALERT", oMessage.MessageCatCode);
             Assert.Contains("| NesperAlert.cs | NesperAlert | ProcessMessage | System.", File.ReadAllText(sErrorLogFile));
         }

@@ -19,5 +19,13 @@ namespace brideVo.BaseClassesNStructs
     public class UserInfo
     {
         public List<int> ChannelIds { get; set; }
+
+        /// <summary>
+        /// Returns a shallow copy, whose ChannelIds can be replaced without touching this one.
+        /// </summary>
+        public UserInfo Clone()
+        {
+            return (UserInfo)MemberwiseClone();
+        }
     }
 }

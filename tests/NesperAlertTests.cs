@@ -1,7 +1,6 @@
 #region Using directives
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Data.Common;
 using System.IO;

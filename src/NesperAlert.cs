@@ -202,7 +202,7 @@ namespace brideVo.Messages
                         if (UserDetailsParams.Length != 2)
                         {
                             //Append error message.
-                            sbErrorMsg.Append(sbTempErrorMsg).Append(sUser + " is invalid User detials format, ");
+                            sbErrorMsg.Append(sUser + " is invalid User detials format, ");
                         }
                         else
                         {

@@ -151,7 +151,7 @@ namespace brideVo.Messages
                         if ((iAlertModeMask & ModeSMS) == ModeSMS) lstChannelId.Add(1);
                         if ((iAlertModeMask & ModeEmail) == ModeEmail) lstChannelId.Add(2);
                         if ((iAlertModeMask & ModeMessageBox) == ModeMessageBox || (iAlertModeMask & ModeMessageBar) == ModeMessageBar || (iAlertModeMask & ModeBalloon) == ModeBalloon)
-                            lstChannelId.Add(4);
+                            lstChannelId.Add((int)enumBrideVoChannels.ONLINE);
 
                         // Added on 22-Apr-2021 - for Bank API.
                         if (!lstChannelId.Contains((int)enumBrideVoChannels.BANKAPI))

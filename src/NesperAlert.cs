@@ -336,8 +336,6 @@ namespace brideVo.Messages
                 #region Reset unused field values
                 oeBuzzMessage.MessageCategories = null;
                 oeBuzzMessage.PreferredUserCategories = null;
-                oeBuzzMessage.MessageCategories = null;
-                oeBuzzMessage.PreferredUserCategories = null;
                 oeBuzzMessage.AdditionParams = alParams;
                 // Throws KeyNotFoundException when the category code has no entry. This happens
                 // after validation has already run.

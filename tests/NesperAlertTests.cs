@@ -15,7 +15,7 @@ using Xunit;
 namespace brideVo.Tests
 {
     /// <summary>
-    /// The jobs of NesperAlert, run as the engine runs them: one category object, real MSMQ messages,
+    /// NesperAlert's message handling, run as the engine runs it: one category object, real MSMQ messages,
     /// the message log on a temporary SQLite file and the error log on a temporary file. One class,
     /// so that no two tests share the static settings at once.
     /// </summary>
@@ -54,7 +54,7 @@ namespace brideVo.Tests
 
         #endregion
 
-        #region Jobs
+        #region Message handling
 
         [Fact]
         public void AlertWithoutSubscriptionCheckGoesToRequestedChannelsOfAnyUser()
